@@ -1,0 +1,26 @@
+namespace wcfProductPrice
+{
+    using System;
+    
+    public class ip2nationCountries
+    {
+        public int countryid { get; set; }
+        public string code { get; set; }
+        public string iso_code_2 { get; set; }
+        public string iso_code_3 { get; set; }
+        public string iso_country { get; set; }
+        public string country { get; set; }
+        public string continent { get; set; }
+        public double lat { get; set; }
+        public double lon { get; set; }
+        public string Currency { get; set; }
+        public Nullable<decimal> apcactualprice { get; set; }
+        public Nullable<decimal> apcsaleprice { get; set; }
+        public Nullable<decimal> freeproductprice { get; set; }
+        public Nullable<decimal> amcactualprice { get; set; }
+        public Nullable<decimal> amcsaleprice { get; set; }
+        public Nullable<decimal> uduactualprice { get; set; }
+        public Nullable<decimal> udusaleprice { get; set; }
+        public Nullable<decimal> apcactualpricenew { get; set; }
+    }
+}
