@@ -12,13 +12,8 @@ using System.ServiceModel.Activation;
 
 namespace wcfProductPrice
 {
-    public class ProductPrice : IProductPrice
+    public partial class ProductPrice : IProductPrice
     {
-        ProductPriceEntities oProductPriceEntities;
-        Reader oReader;
-        Params oParams;
-        AdvancedSystemCare oAdvancedSystemCare;
-        APM oAPM;
         public Params GetAPMPrice(string ip)
         {
             string sRecord = string.Empty;

@@ -5,14 +5,11 @@ using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Web;
 using System.Data;
-using BLL;
 using Newtonsoft.Json;
 using System.Net.Mail;
 using System.Xml.Serialization;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
-using MaxMind.GeoIP2;
-using MaxMind.GeoIP2.Responses;
 
 namespace wcfProductPrice
 {

@@ -8,7 +8,7 @@ using System.Web;
 
 namespace wcfProductPrice
 {
-    public class ProductPrice : IProductPrice
+    public partial class ProductPrice : IProductPrice
     {
         ProductPriceEntities oProductPriceEntities;
         ProdPrice oProdPrice;

@@ -9,13 +9,8 @@ using System.Linq;
 
 namespace wcfProductPrice
 {
-    public class ProductPrice : IProductPrice
+    public partial class ProductPrice : IProductPrice
     {
-        ProductPriceEntities oProductPriceEntities;
-        Reader oReader;
-        Params oParams;
-        DriverUpdater oDriverUpdater;
-        AdvancedPCFixer oAdvancedPCFixer;
 
         public Params GetDUPrice(string ip)
         {
