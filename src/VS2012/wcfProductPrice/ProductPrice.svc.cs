@@ -3,11 +3,13 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.ServiceModel;
 using System.Runtime.Serialization.Json;
 using System.Web;
 
 namespace wcfProductPrice
 {
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall)]
     public partial class ProductPrice : IProductPrice
     {
         ProductPriceEntities oProductPriceEntities;
