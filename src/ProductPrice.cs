@@ -34,14 +34,14 @@ namespace wcfProductPrice
                     if (!string.IsNullOrEmpty(sRecord))
                     {
                         dynamic json = JToken.Parse(sRecord);
-                        Continet = json.continent.names.en;
-                        CountryCode = Convert.ToString(json.country.iso_code);
-                        Country = json.country.names.en;
-                        CountryCode = CountryCode.ToLower();
+                        Continet = json.continent?.names.en;
+                        CountryCode = Convert.ToString(json.country?.iso_code);
+                        Country = json.country?.names.en;
+                        CountryCode = CountryCode?.ToLower();
                         if (!string.IsNullOrEmpty(CountryCode))
                         {
                             CountryCode = CountryCode.Replace("gb", "uk");
-                            oAPM = oProductPriceEntities.APMs.FirstOrDefault(x => x.code == CountryCode);
+                            oAPM = oProductPriceEntities.APMs.FirstOrDefault(x => x.code == CountryCode) ?? oAPM;
                         }
                     }
                     oParams.Continet = Continet;
@@ -54,6 +54,7 @@ namespace wcfProductPrice
             }
             catch (Exception ex)
             {
+                throw;
             }
             finally
             {
@@ -98,14 +99,14 @@ namespace wcfProductPrice
                     if (!string.IsNullOrEmpty(sRecord))
                     {
                         dynamic json = JToken.Parse(sRecord);
-                        Continet = json.continent.names.en;
-                        CountryCode = Convert.ToString(json.country.iso_code);
-                        Country = json.country.names.en;
-                        CountryCode = CountryCode.ToLower();
+                        Continet = json.continent?.names.en;
+                        CountryCode = Convert.ToString(json.country?.iso_code);
+                        Country = json.country?.names.en;
+                        CountryCode = CountryCode?.ToLower();
                         if (!string.IsNullOrEmpty(CountryCode))
                         {
                             CountryCode = CountryCode.Replace("gb", "uk");
-                            oAdvancedSystemCare = oProductPriceEntities.AdvancedSystemCares.FirstOrDefault(x => x.code == CountryCode);
+                            oAdvancedSystemCare = oProductPriceEntities.AdvancedSystemCares.FirstOrDefault(x => x.code == CountryCode) ?? oAdvancedSystemCare;
                         }
                     }
                     oParams.Continet = Continet;
@@ -118,6 +119,7 @@ namespace wcfProductPrice
             }
             catch (Exception ex)
             {
+                throw;
             }
             finally
             {

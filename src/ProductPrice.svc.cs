@@ -30,14 +30,14 @@ namespace wcfProductPrice
                     if (!string.IsNullOrEmpty(data))
                     {
                         dynamic json = JObject.Parse(data);
-                        continentName = json.continent.names.en;
-                        CountryCode = json.country.iso_code;
-                        countryName = json.country.names.en;
-                        CountryCode = CountryCode.ToLower();
+                        continentName = json.continent?.names.en;
+                        CountryCode = json.country?.iso_code;
+                        countryName = json.country?.names.en;
+                        CountryCode = CountryCode?.ToLower();
                         if (!string.IsNullOrEmpty(CountryCode))
                         {
                             CountryCode = CountryCode.Replace("gb", "uk");
-                            oWindowsPCRepair = oProductPriceEntities.WindowsPCRepairs.FirstOrDefault(x => x.code == CountryCode);
+                            oWindowsPCRepair = oProductPriceEntities.WindowsPCRepairs.FirstOrDefault(x => x.code == CountryCode) ?? oWindowsPCRepair;
                         }
                     }
                     oParams.Continet = continentName;
@@ -50,6 +50,7 @@ namespace wcfProductPrice
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
@@ -92,14 +93,14 @@ namespace wcfProductPrice
                     if (!string.IsNullOrEmpty(data))
                     {
                         dynamic json = JObject.Parse(data);
-                        continentName = json.continent.names.en;
-                        CountryCode = json.country.iso_code;
-                        countryName = json.country.names.en;
-                        CountryCode = CountryCode.ToLower();
+                        continentName = json.continent?.names.en;
+                        CountryCode = json.country?.iso_code;
+                        countryName = json.country?.names.en;
+                        CountryCode = CountryCode?.ToLower();
                         if (!string.IsNullOrEmpty(CountryCode))
                         {
                             CountryCode = CountryCode.Replace("gb", "uk");
-                            oUSSystemCare = oProductPriceEntities.USSystemCares.FirstOrDefault(x => x.code == CountryCode);
+                            oUSSystemCare = oProductPriceEntities.USSystemCares.FirstOrDefault(x => x.code == CountryCode) ?? oUSSystemCare;
                         }
                     }
                     oParams.Continet = continentName;
@@ -112,6 +113,7 @@ namespace wcfProductPrice
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {

@@ -185,7 +185,22 @@ namespace wcfProductPrice.Tests
             AssertPrices(Get("GetAPMPrice?ip=127.0.0.1"), null, 0, 0, 0);
             var oFrance = Get("GetAPMPrice?ip=" + sFrance);
             Assert.Equal("France", (string)oFrance["Country"]);
-            AssertPrices(oFrance, "", 0, 0, 0);
+            AssertPrices(oFrance, null, 0, 0, 0);
+            var oNoCountry = Get("GetAPMPrice?ip=2.16.8.8");
+            Assert.Equal("Europe", (string)oNoCountry["Continet"]);
+            AssertPrices(oNoCountry, null, 0, 0, 0);
+            var oPrice = Get("FetchProdPrice?ip=" + sFrance + "&pid=8");
+            Assert.Equal("France", (string)oPrice["country"]);
+            Assert.Equal(0, (double)oPrice["actualPrice"]);
+        }
+
+        [Fact]
+        public void FailuresAnswerAnErrorInsteadOfAnEmptyPrice()
+        {
+            Assert.False(oClient.GetAsync("FetchProdPrice?ip=" + sUK + "&pid=abc").Result.IsSuccessStatusCode);
+            Assert.False(oClient.GetAsync("FetchIPProdPrice?pid=abc").Result.IsSuccessStatusCode);
+            Assert.False(oClient.GetAsync("PlanPrice?ccode=uk&pid=abc").Result.IsSuccessStatusCode);
+            Assert.False(oClient.GetAsync("PaddlePlanPrice?ccode=uk&pid=abc").Result.IsSuccessStatusCode);
         }
 
         #endregion

@@ -118,7 +118,7 @@ namespace wcfProductPrice
                 }
             }
             catch (Exception)
-            { }
+            { throw; }
             finally
             {
                 if (oProductPriceEntities != null)

@@ -131,7 +131,7 @@ namespace wcfProductPrice
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
             finally
             {
                 if (oProductPriceEntities != null)

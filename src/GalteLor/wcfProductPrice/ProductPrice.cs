@@ -36,15 +36,15 @@ namespace wcfProductPrice
                     if (!string.IsNullOrEmpty(d))
                     {
                         dynamic r = Newtonsoft.Json.Linq.JObject.Parse(d);
-                        straddress = Convert.ToString(r.continent.names.en);
-                        strdata = (Convert.ToString(r.country.names.en));
-                        ccode = Convert.ToString(r.country.iso_code);
-                        ccode = ccode.ToLower();
+                        straddress = Convert.ToString(r.continent?.names.en);
+                        strdata = (Convert.ToString(r.country?.names.en));
+                        ccode = Convert.ToString(r.country?.iso_code);
+                        ccode = ccode?.ToLower();
 
                         if (!string.IsNullOrEmpty(ccode))
                         {
                             ccode = ccode.Replace("gb", "uk");
-                            oProdPrice = oProductPriceEntities.ProdPrices.FirstOrDefault(x => x.code == ccode && x.productid == productid);
+                            oProdPrice = oProductPriceEntities.ProdPrices.FirstOrDefault(x => x.code == ccode && x.productid == productid) ?? oProdPrice;
                         }
                     }
 
@@ -60,7 +60,7 @@ namespace wcfProductPrice
             }
             catch (Exception ex)
             {
-
+                throw;
             }
             finally
             {
@@ -109,15 +109,15 @@ namespace wcfProductPrice
                     if (!string.IsNullOrEmpty(d))
                     {
                         dynamic r = Newtonsoft.Json.Linq.JObject.Parse(d);
-                        straddress = Convert.ToString(r.continent.names.en);
-                        strdata = (Convert.ToString(r.country.names.en));
-                        ccode = Convert.ToString(r.country.iso_code);
-                        ccode = ccode.ToLower();
+                        straddress = Convert.ToString(r.continent?.names.en);
+                        strdata = (Convert.ToString(r.country?.names.en));
+                        ccode = Convert.ToString(r.country?.iso_code);
+                        ccode = ccode?.ToLower();
 
                         if (!string.IsNullOrEmpty(ccode))
                         {
                             ccode = ccode.Replace("gb", "uk");
-                            oPCSpeedupPro = oProductPriceEntities.PCSpeedupProes.FirstOrDefault(x => x.code == ccode);
+                            oPCSpeedupPro = oProductPriceEntities.PCSpeedupProes.FirstOrDefault(x => x.code == ccode) ?? oPCSpeedupPro;
                         }
                     }
 
@@ -131,7 +131,7 @@ namespace wcfProductPrice
             }
             catch (Exception ex)
             {
-
+                throw;
             }
             finally
             {

@@ -59,15 +59,15 @@ namespace wcfProductPrice
                     {
 
                         dynamic details = Newtonsoft.Json.Linq.JObject.Parse(response);
-                        continent = details.continent.names.en;
-                        ccode = details.country.iso_code;
-                        country = details.country.names.en;
-                        ccode = ccode.ToLower();
+                        continent = details.continent?.names.en;
+                        ccode = details.country?.iso_code;
+                        country = details.country?.names.en;
+                        ccode = ccode?.ToLower();
                         if (!string.IsNullOrEmpty(ccode))
                         {
                             ccode = ccode.Replace("gb", "uk");
                             oProdPrice = oProductPriceEntities.ProdPrices.FirstOrDefault(
-                                   x => x.code == ccode && x.productid == productid);
+                                   x => x.code == ccode && x.productid == productid) ?? oProdPrice;
                         }
                     }
                     oPriceParam.pid = Convert.ToInt32(oProdPrice.productid);
@@ -81,7 +81,7 @@ namespace wcfProductPrice
                 }
 
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
             finally
             {
                 response = string.Empty;

@@ -34,16 +34,16 @@ namespace wcfProductPrice
                     {
                         dynamic IPInformation = JObject.Parse(ipinfo);
 
-                        continent = Convert.ToString((IPInformation.continent.names.en));
-                        CountryCode = Convert.ToString(IPInformation.country.iso_code);
-                        countryname = Convert.ToString(IPInformation.country.names.en);
+                        continent = Convert.ToString((IPInformation.continent?.names.en));
+                        CountryCode = Convert.ToString(IPInformation.country?.iso_code);
+                        countryname = Convert.ToString(IPInformation.country?.names.en);
 
-                        CountryCode = CountryCode.ToLower();
+                        CountryCode = CountryCode?.ToLower();
 
                         if (!string.IsNullOrEmpty(CountryCode))
                         {
                             CountryCode = CountryCode.Replace("gb", "uk");
-                            oDriverUpdater = oProductPriceEntities.DriverUpdaters.FirstOrDefault(x => x.code == CountryCode);
+                            oDriverUpdater = oProductPriceEntities.DriverUpdaters.FirstOrDefault(x => x.code == CountryCode) ?? oDriverUpdater;
                         }
                     }
 
@@ -58,7 +58,7 @@ namespace wcfProductPrice
             }
             catch (Exception ex)
             {
-
+                throw;
             }
             finally
             {
@@ -110,16 +110,16 @@ namespace wcfProductPrice
                     {
                         dynamic IPInformation = JObject.Parse(ipinfo);
 
-                        continent = Convert.ToString((IPInformation.continent.names.en));
-                        CountryCode = Convert.ToString(IPInformation.country.iso_code);
-                        countryname = Convert.ToString(IPInformation.country.names.en);
+                        continent = Convert.ToString((IPInformation.continent?.names.en));
+                        CountryCode = Convert.ToString(IPInformation.country?.iso_code);
+                        countryname = Convert.ToString(IPInformation.country?.names.en);
 
-                        CountryCode = CountryCode.ToLower();
+                        CountryCode = CountryCode?.ToLower();
 
                         if (!string.IsNullOrEmpty(CountryCode))
                         {
                             CountryCode = CountryCode.Replace("gb", "uk");
-                            oAdvancedPCFixer = oProductPriceEntities.AdvancedPCFixers.FirstOrDefault(x => x.code == CountryCode);
+                            oAdvancedPCFixer = oProductPriceEntities.AdvancedPCFixers.FirstOrDefault(x => x.code == CountryCode) ?? oAdvancedPCFixer;
                         }
                     }
 
@@ -133,7 +133,7 @@ namespace wcfProductPrice
             }
             catch (Exception ex)
             {
-
+                throw;
             }
             finally
             {

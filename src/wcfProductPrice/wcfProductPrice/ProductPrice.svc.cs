@@ -34,16 +34,16 @@ namespace wcfProductPrice
                     {
                         dynamic d = JObject.Parse(sJsonResponse);
 
-                        sContinet = d.continent.names.en;
-                        CountryCode = d.country.iso_code;
-                        sCountry = d.country.names.en;
+                        sContinet = d.continent?.names.en;
+                        CountryCode = d.country?.iso_code;
+                        sCountry = d.country?.names.en;
 
-                        CountryCode = CountryCode.ToLower();
+                        CountryCode = CountryCode?.ToLower();
 
                         if (!string.IsNullOrEmpty(CountryCode))
                         {
                             CountryCode = CountryCode.Replace("gb", "uk");
-                            oUMM = oProductPriceEntities.UMMs.FirstOrDefault(x => x.code == CountryCode);
+                            oUMM = oProductPriceEntities.UMMs.FirstOrDefault(x => x.code == CountryCode) ?? oUMM;
                         }
                     }
 
@@ -58,7 +58,7 @@ namespace wcfProductPrice
             
             catch (Exception)
             {
-
+                throw;
             }
             finally
             {
@@ -110,16 +110,16 @@ namespace wcfProductPrice
                     {
                         dynamic d = JObject.Parse(sJsonResponse);
 
-                        sContinet = d.continent.names.en;
-                        CountryCode = d.country.iso_code;
-                        sCountry = d.country.names.en;
+                        sContinet = d.continent?.names.en;
+                        CountryCode = d.country?.iso_code;
+                        sCountry = d.country?.names.en;
 
-                        CountryCode = CountryCode.ToLower();
+                        CountryCode = CountryCode?.ToLower();
 
                         if (!string.IsNullOrEmpty(CountryCode))
                         {
                             CountryCode = CountryCode.Replace("gb", "uk");
-                            oHistoryFixer = oProductPriceEntities.HistoryFixers.FirstOrDefault(x => x.code == CountryCode);
+                            oHistoryFixer = oProductPriceEntities.HistoryFixers.FirstOrDefault(x => x.code == CountryCode) ?? oHistoryFixer;
                         }
                     }
 
@@ -134,7 +134,7 @@ namespace wcfProductPrice
 
             catch (Exception)
             {
-
+                throw;
             }
             finally
             {

@@ -38,15 +38,15 @@ namespace wcfProductPrice
                     {
                         dynamic dynamicObj = JObject.Parse(strPath);
 
-                        strContinent = Convert.ToString(dynamicObj.continent.names.en);
-                        strCode = Convert.ToString(dynamicObj.country.iso_code);
-                        strCountry = Convert.ToString(dynamicObj.country.names.en);
+                        strContinent = Convert.ToString(dynamicObj.continent?.names.en);
+                        strCode = Convert.ToString(dynamicObj.country?.iso_code);
+                        strCountry = Convert.ToString(dynamicObj.country?.names.en);
 
-                        strCode = strCode.ToLower();
+                        strCode = strCode?.ToLower();
                         if (!string.IsNullOrEmpty(strCode))
                         {
                             strCode = strCode.Replace("gb", "uk");
-                            oMacMechanic = oProductPriceEntities.MacMechanics.FirstOrDefault(x => x.code == strCode);
+                            oMacMechanic = oProductPriceEntities.MacMechanics.FirstOrDefault(x => x.code == strCode) ?? oMacMechanic;
                         }
                     }
 
@@ -62,6 +62,7 @@ namespace wcfProductPrice
             }
             catch (Exception ex)
             {
+                throw;
             }
             finally
             {
