@@ -9,13 +9,13 @@ namespace wcfProductPrice
 {
     public partial class ProductPrice : IProductPrice
     {
-        #region ProductPrice Entitiy Fetch
+        #region ProductPrice Entity Fetch
         public PriceParam FetchIPProdPrice(string pid)
         {
-            string strdata = string.Empty;
-            string straddress = string.Empty;
+            string strCountry = string.Empty;
+            string strContinent = string.Empty;
             string ccode = string.Empty;
-            string d = string.Empty;
+            string strRecord = string.Empty;
             int productid = 0;
             try
             {
@@ -31,14 +31,13 @@ namespace wcfProductPrice
                     var geoLitePath = HttpContext.Current.Server.MapPath(Convert.ToString(ConfigurationManager.AppSettings["GeoLitePath"]));
                     oReader = new Reader(geoLitePath);
 
-                    // Find value version
-                    d = Convert.ToString(oReader.Find(ip));
-                    if (!string.IsNullOrEmpty(d))
+                    strRecord = Convert.ToString(oReader.Find(ip));
+                    if (!string.IsNullOrEmpty(strRecord))
                     {
-                        dynamic r = Newtonsoft.Json.Linq.JObject.Parse(d);
-                        straddress = Convert.ToString(r.continent?.names.en);
-                        strdata = (Convert.ToString(r.country?.names.en));
-                        ccode = Convert.ToString(r.country?.iso_code);
+                        dynamic json = JObject.Parse(strRecord);
+                        strContinent = Convert.ToString(json.continent?.names.en);
+                        strCountry = Convert.ToString(json.country?.names.en);
+                        ccode = Convert.ToString(json.country?.iso_code);
                         ccode = ccode?.ToLower();
 
                         if (!string.IsNullOrEmpty(ccode))
@@ -49,8 +48,8 @@ namespace wcfProductPrice
                     }
 
                     oPriceParam.pid = Convert.ToInt32(oProdPrice.productid);
-                    oPriceParam.continet = straddress;
-                    oPriceParam.country = strdata;
+                    oPriceParam.continet = strContinent;
+                    oPriceParam.country = strCountry;
                     oPriceParam.currency = oProdPrice.currency;
                     oPriceParam.ccode = oProdPrice.code;
                     oPriceParam.actualPrice = Convert.ToDecimal(oProdPrice.actualprice);
@@ -64,10 +63,10 @@ namespace wcfProductPrice
             }
             finally
             {
-                strdata = string.Empty;
-                straddress = string.Empty;
+                strCountry = string.Empty;
+                strContinent = string.Empty;
                 ccode = string.Empty;
-                d = string.Empty;
+                strRecord = string.Empty;
                 if (oProductPriceEntities != null)
                 {
                     oProductPriceEntities = null;
@@ -85,13 +84,13 @@ namespace wcfProductPrice
         }
         #endregion
 
-        #region PCPSpeedi Price Entity Fetch present users IP
+        #region PCSpeedupPro Price Entity Fetch
         public Params GetPcpPrice(string ip)
         {
-            string strdata = string.Empty;
-            string straddress = string.Empty;
+            string strCountry = string.Empty;
+            string strContinent = string.Empty;
             string ccode = string.Empty;
-            string d = string.Empty;
+            string strRecord = string.Empty;
             try
             {
                 oProductPriceEntities = new ProductPriceEntities();
@@ -104,14 +103,13 @@ namespace wcfProductPrice
                     var geoLitePath = HttpContext.Current.Server.MapPath(Convert.ToString(ConfigurationManager.AppSettings["GeoLitePath"]));
                     oReader = new Reader(geoLitePath);
 
-                    // Find value version
-                    d = Convert.ToString(oReader.Find(ip));
-                    if (!string.IsNullOrEmpty(d))
+                    strRecord = Convert.ToString(oReader.Find(ip));
+                    if (!string.IsNullOrEmpty(strRecord))
                     {
-                        dynamic r = Newtonsoft.Json.Linq.JObject.Parse(d);
-                        straddress = Convert.ToString(r.continent?.names.en);
-                        strdata = (Convert.ToString(r.country?.names.en));
-                        ccode = Convert.ToString(r.country?.iso_code);
+                        dynamic json = JObject.Parse(strRecord);
+                        strContinent = Convert.ToString(json.continent?.names.en);
+                        strCountry = Convert.ToString(json.country?.names.en);
+                        ccode = Convert.ToString(json.country?.iso_code);
                         ccode = ccode?.ToLower();
 
                         if (!string.IsNullOrEmpty(ccode))
@@ -121,8 +119,8 @@ namespace wcfProductPrice
                         }
                     }
 
-                    oParams.Continet = straddress;
-                    oParams.Country = strdata;
+                    oParams.Continet = strContinent;
+                    oParams.Country = strCountry;
                     oParams.Currency = oPCSpeedupPro.Currency;
                     oParams.PSP_ActualPrice = Convert.ToDecimal(oPCSpeedupPro.pspactualprice);
                     oParams.PSP_SalePrice = Convert.ToDecimal(oPCSpeedupPro.pspsaleprice);
@@ -135,10 +133,10 @@ namespace wcfProductPrice
             }
             finally
             {
-                strdata = string.Empty;
-                straddress = string.Empty;
+                strCountry = string.Empty;
+                strContinent = string.Empty;
                 ccode = string.Empty;
-                d = string.Empty;
+                strRecord = string.Empty;
                 if (oProductPriceEntities != null)
                 {
                     oProductPriceEntities = null;

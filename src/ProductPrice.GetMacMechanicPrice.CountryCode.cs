@@ -14,7 +14,7 @@ namespace wcfProductPrice
 
         public Params GetMacMechanicPrice(string ip)
         {
-            string strPath = string.Empty;
+            string strRecord = string.Empty;
             string strContinent = string.Empty;
             string strCode = string.Empty;
             string strCountry = string.Empty;
@@ -32,11 +32,11 @@ namespace wcfProductPrice
                     string dbLocation = HttpContext.Current.Server.MapPath(Convert.ToString(ConfigurationManager.AppSettings["GeoLitePath"]));
                     oReader = new MaxMind.Db.Reader(dbLocation);
 
-                    strPath = Convert.ToString(oReader.Find(ip));
+                    strRecord = Convert.ToString(oReader.Find(ip));
 
-                    if (!string.IsNullOrEmpty(strPath))
+                    if (!string.IsNullOrEmpty(strRecord))
                     {
-                        dynamic dynamicObj = JObject.Parse(strPath);
+                        dynamic dynamicObj = JObject.Parse(strRecord);
 
                         strContinent = Convert.ToString(dynamicObj.continent?.names.en);
                         strCode = Convert.ToString(dynamicObj.country?.iso_code);
@@ -66,7 +66,7 @@ namespace wcfProductPrice
             }
             finally
             {
-                strPath = string.Empty;
+                strRecord = string.Empty;
                 strContinent = string.Empty;
                 strCode = string.Empty;
                 strCountry = string.Empty;
@@ -101,9 +101,9 @@ namespace wcfProductPrice
                     string dbLocation = HttpContext.Current.Server.MapPath(Convert.ToString(ConfigurationManager.AppSettings["GeoLitePath"]));
                     reader = new MaxMind.Db.Reader(dbLocation);
 
-                    var path = Convert.ToString(reader.Find(ipAddress));
+                    var record = Convert.ToString(reader.Find(ipAddress));
 
-                    dynamic dynamicObj = JObject.Parse(path);
+                    dynamic dynamicObj = JObject.Parse(record);
 
                     countryCode = dynamicObj.country.iso_code;
 
@@ -128,7 +128,7 @@ namespace wcfProductPrice
 
         public string GetCCode(string ipaddress)
         {
-            Reader rea = null;
+            Reader reader = null;
             string ccode = null;
 
             try
@@ -136,12 +136,12 @@ namespace wcfProductPrice
                 if (string.IsNullOrEmpty(ipaddress))
                     ipaddress = cGlobal.GetClientIpAddress();
 
-                string path1 = HttpContext.Current.Server.MapPath(Convert.ToString(ConfigurationManager.AppSettings["GeoLitePath"]));
-                rea = new MaxMind.Db.Reader(path1);
+                string dbLocation = HttpContext.Current.Server.MapPath(Convert.ToString(ConfigurationManager.AppSettings["GeoLitePath"]));
+                reader = new MaxMind.Db.Reader(dbLocation);
 
-                var path = Convert.ToString(rea.Find(ipaddress));
+                var record = Convert.ToString(reader.Find(ipaddress));
 
-                dynamic dynamicObj = JObject.Parse(path);
+                dynamic dynamicObj = JObject.Parse(record);
 
                 ccode = dynamicObj.country.iso_code;
 
@@ -158,9 +158,9 @@ namespace wcfProductPrice
             }
             finally
             {
-                if (rea != null)
+                if (reader != null)
                 {
-                    rea.Dispose();
+                    reader.Dispose();
                 }
             }
 

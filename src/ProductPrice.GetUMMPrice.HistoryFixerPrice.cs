@@ -32,11 +32,11 @@ namespace wcfProductPrice
 
                     if (!string.IsNullOrEmpty(sJsonResponse))
                     {
-                        dynamic d = JObject.Parse(sJsonResponse);
+                        dynamic json = JObject.Parse(sJsonResponse);
 
-                        sContinet = d.continent?.names.en;
-                        CountryCode = d.country?.iso_code;
-                        sCountry = d.country?.names.en;
+                        sContinet = json.continent?.names.en;
+                        CountryCode = json.country?.iso_code;
+                        sCountry = json.country?.names.en;
 
                         CountryCode = CountryCode?.ToLower();
 
@@ -108,11 +108,11 @@ namespace wcfProductPrice
 
                     if (!string.IsNullOrEmpty(sJsonResponse))
                     {
-                        dynamic d = JObject.Parse(sJsonResponse);
+                        dynamic json = JObject.Parse(sJsonResponse);
 
-                        sContinet = d.continent?.names.en;
-                        CountryCode = d.country?.iso_code;
-                        sCountry = d.country?.names.en;
+                        sContinet = json.continent?.names.en;
+                        CountryCode = json.country?.iso_code;
+                        sCountry = json.country?.names.en;
 
                         CountryCode = CountryCode?.ToLower();
 
