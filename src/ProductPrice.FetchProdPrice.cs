@@ -16,7 +16,6 @@ namespace wcfProductPrice
         ProdPrice oProdPrice;
         PriceParam oPriceParam;
         List<Plans> lstPlans;
-        PlanProdPrice oPlanProdPrice;
         PlanInfo oPlanInfo;
         Plans oPlans1;
         Plans oPlans2;
@@ -58,7 +57,7 @@ namespace wcfProductPrice
                     if (!string.IsNullOrEmpty(response))
                     {
 
-                        dynamic details = Newtonsoft.Json.Linq.JObject.Parse(response);
+                        dynamic details = JObject.Parse(response);
                         continent = details.continent?.names.en;
                         ccode = details.country?.iso_code;
                         country = details.country?.names.en;

@@ -34,7 +34,7 @@ namespace wcfProductPrice
                     {
                         dynamic IPInformation = JObject.Parse(ipinfo);
 
-                        continent = Convert.ToString((IPInformation.continent?.names.en));
+                        continent = Convert.ToString(IPInformation.continent?.names.en);
                         CountryCode = Convert.ToString(IPInformation.country?.iso_code);
                         countryname = Convert.ToString(IPInformation.country?.names.en);
 
@@ -110,7 +110,7 @@ namespace wcfProductPrice
                     {
                         dynamic IPInformation = JObject.Parse(ipinfo);
 
-                        continent = Convert.ToString((IPInformation.continent?.names.en));
+                        continent = Convert.ToString(IPInformation.continent?.names.en);
                         CountryCode = Convert.ToString(IPInformation.country?.iso_code);
                         countryname = Convert.ToString(IPInformation.country?.names.en);
 

@@ -18,12 +18,10 @@ namespace wcfProductPrice
         public PlanInfo PaddlePlanPrice(string ccode, string pid)
         {
             dynamic oPlanPrice = null;
-            string strCode = string.Empty;
             int intProductID = 0;
             try
             {
                 oProductPriceEntities = new ProductPriceEntities();
-                oPlanProdPrice = new PlanProdPrice();
                 lstPlans = new List<Plans>();
                 if (!string.IsNullOrEmpty(ccode))
                 {
@@ -124,10 +122,6 @@ namespace wcfProductPrice
                 if (oProductPriceEntities != null)
                 {
                     oProductPriceEntities = null;
-                }
-                if (oPlanProdPrice != null)
-                {
-                    oPlanProdPrice = null;
                 }
                 if (lstPlans != null)
                 {

@@ -23,11 +23,9 @@ namespace wcfProductPrice
             Plans oPlans4 = null;
             PlanInfo oPlanInfo = null;
             ProductPriceEntities oProductPriceEntities = null;
-            PlanProdPrice oPlanProdPrice = null;
             try
             {
                 oProductPriceEntities = new ProductPriceEntities();
-                oPlanProdPrice = new PlanProdPrice();
                 lstPlans = new List<Plans>();
                 if (!string.IsNullOrEmpty(ccode))
                 {
@@ -91,28 +89,28 @@ namespace wcfProductPrice
                         oPlans1.planname = "Premium";
                         oPlans1.month = Convert.ToInt32(p.PP_Plan1QUT);
                         oPlans1.mprice = Convert.ToDecimal(p.PP_Plan1Price);
-                        oPlans1.tprice = (Int32)oPlans1.month * oPlans1.mprice;
+                        oPlans1.tprice = oPlans1.month * oPlans1.mprice;
                         lstPlans.Add(oPlans1);
 
                         oPlans2.planid = 2;
                         oPlans2.planname = "Standard";
                         oPlans2.month = Convert.ToInt32(p.PP_Plan2QUT);
                         oPlans2.mprice = Convert.ToDecimal(p.PP_Plan2Price);
-                        oPlans2.tprice = (Int32)oPlans2.month * oPlans2.mprice;
+                        oPlans2.tprice = oPlans2.month * oPlans2.mprice;
                         lstPlans.Add(oPlans2);
 
                         oPlans3.planid = 3;
                         oPlans3.planname = "Basic";
                         oPlans3.month = Convert.ToInt32(p.PP_Plan3QUT);
                         oPlans3.mprice = Convert.ToDecimal(p.PP_Plan3Price);
-                        oPlans3.tprice = (Int32)oPlans3.month * oPlans3.mprice;
+                        oPlans3.tprice = oPlans3.month * oPlans3.mprice;
                         lstPlans.Add(oPlans3);
 
                         oPlans4.planid = 4;
                         oPlans4.planname = "Premium +";
                         oPlans4.month = Convert.ToInt32(p.PP_Plan4QUT);
                         oPlans4.mprice = Convert.ToDecimal(p.PP_Plan4Price);
-                        oPlans4.tprice = (Int32)oPlans4.month * oPlans4.mprice;
+                        oPlans4.tprice = oPlans4.month * oPlans4.mprice;
                         lstPlans.Add(oPlans4);
 
                         oPlanInfo.ccode = p.PP_CountryCode;
@@ -136,8 +134,6 @@ namespace wcfProductPrice
             {
                 if (oProductPriceEntities != null)
                     oProductPriceEntities = null;
-                if (oPlanProdPrice != null)
-                    oPlanProdPrice = null;
                 if (lstPlans != null)
                     lstPlans = null;
             }
