@@ -53,7 +53,7 @@ namespace wcfProductPrice.Tests
 
         #endregion
 
-        #region Jobs
+        #region Operations
 
         [Theory]
         [InlineData("GetPcpPrice", 11.99, 6.49, 1.15)]
